@@ -1,7 +1,7 @@
 -- Tables of the billing page and the seed it needs. Visits and contacts come from the earlier funnel pages.
 CREATE TABLE visits (visitid serial PRIMARY KEY, pid varchar(20), versionid varchar(20), affid varchar(20),
     ipaddress varchar(45), custguid varchar(36), created timestamp DEFAULT now());
-CREATE TABLE contacts (contactid serial PRIMARY KEY, visitid int REFERENCES visits, fname varchar(50), lname varchar(50),
+CREATE TABLE contacts (contactid serial PRIMARY KEY, visitid int, fname varchar(50), lname varchar(50),
     email varchar(100), phone varchar(20), billingaddress1 varchar(100), city varchar(50), county varchar(50), zip varchar(10));
 CREATE TABLE pagevisits (pagevisitid serial PRIMARY KEY, visitid int, pageid int, querystring text, created timestamp DEFAULT now());
 CREATE TABLE pixels (pixelid serial PRIMARY KEY, pid varchar(20), pagename varchar(50), versionid varchar(20), affid varchar(20), pixelhtml text);
