@@ -13,6 +13,6 @@ fi
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 &
 nginx -p "$PWD" -c nginx.conf &
-until curl -sfo /dev/null http://127.0.0.1:8080/BillingInfo.aspx; do sleep 1; done
+timeout 300 bash -c "until curl -sfo /dev/null http://127.0.0.1:8080/BillingInfo.aspx; do sleep 1; done"
 echo "Serving http://127.0.0.1:8080/BillingInfo.aspx"
 if [ "$1" = test ]; then dotnet test tests; else wait; fi
