@@ -1,4 +1,3 @@
-using System.Configuration;
 using System.Text;
 
 /// <summary>
@@ -8,7 +7,7 @@ public class EncryptionRC4
 {
     public string EncKey
     {
-        get { return ConfigurationManager.AppSettings["EncKey"]; }
+        get { return Functions.GetAppSettingValue("EncKey"); }
     }
 
     public string Encrypt(string text, string key)

@@ -77,7 +77,7 @@ public class Functions
         HtmlGenericControl lbExpDate, TextBox CVV2, HtmlGenericControl lbCVV2)
     {
         errormsg.Text = string.Empty;
-        string Number = CCNumber.Text.Trim();
+        string Number = CCNumber.Text;
         bool NumberOk = Number.Length >= 13 && Number.Length <= 16;
         int Sum = 0;
         for (int i = 0; NumberOk && i < Number.Length; i++)
@@ -91,7 +91,7 @@ public class Functions
         int ExpMonth, ExpYear;
         bool DateOk = int.TryParse(month.SelectedValue, out ExpMonth) && int.TryParse(year.SelectedValue, out ExpYear)
             && ExpYear * 12 + ExpMonth >= DateTime.Today.Year * 12 + DateTime.Today.Month;
-        string Code = CVV2.Text.Trim();
+        string Code = CVV2.Text;
         bool CodeOk = (Code.Length == 3 || Code.Length == 4) && Code.Trim("0123456789".ToCharArray()).Length == 0;
 
         return MarkField(NumberOk && Sum % 10 == 0, lbCardNumber, "ValidationCCNumber")

@@ -33,7 +33,6 @@ INSERT INTO errormessages VALUES
 INSERT INTO saleprocesses (name) VALUES ('Raspberry Ketone');
 INSERT INTO saleprocessdetails (saleprocessid, description, price) VALUES
     (1, 'Raspberry Ketone 30 day supply', 4.95), (1, 'TropiCleanse free trial', 0);
-INSERT INTO promocodes VALUES ('SAVE1', 1.00);
 INSERT INTO bins (bin, egpcctype) VALUES ('411111', 'VC'), ('555555', 'MC'), ('378282', 'AX');
 INSERT INTO pixels (pid, pagename, versionid, affid, pixelhtml) VALUES
     ('RK1', 'Billing', '1', '100', '<img src="https://affiliate.example/pixel?vid={VisitID}" width="1" height="1" />');
