@@ -43,11 +43,11 @@ public class BillingTests
         return response;
     }
 
-    HttpResponseMessage Open(string query, string referrer = null, int cookieVisit = 0)
+    HttpResponseMessage Open(string query, string referrer = null, object cookieVisit = null)
     {
         var request = new HttpRequestMessage(HttpMethod.Get, Page + query);
         if (referrer != null) request.Headers.Referrer = new Uri(referrer);
-        if (cookieVisit > 0) request.Headers.Add("Cookie", "rplp_c_v_ID=" + cookieVisit);
+        if (cookieVisit != null) request.Headers.Add("Cookie", "rplp_c_v_ID=" + cookieVisit);
         return Send(request);
     }
 
@@ -95,7 +95,8 @@ public class BillingTests
         var enc = new Encryption64();
         Assert.Equal("/upsale.aspx?fpid=197&vid=" + Vid(visit) + "&spid=1&oid=" + HttpUtility.UrlEncode(enc.Encrypt(order.ToString(), "YOUR_ENCRYPTION_KEY"))
             + "&eoid=" + HttpUtility.UrlEncode(enc.Encrypt("", "YOUR_ENCRYPTION_KEY")) + "&tm=1", response.Headers.Location.OriginalString);
-        Assert.Equal("411111 VC 1", Db("SELECT firstsix || ' ' || cctype || ' ' || status FROM creditcards WHERE visitid = @p0 AND ccnumber ~ '^[0-9A-F]{32}$'", visit));
+        Assert.Equal("411111 VC 1", Db("SELECT firstsix || ' ' || cctype || ' ' || status FROM creditcards WHERE visitid = @p0 AND ccnumber ~ '^[0-9A-F]{32}$'"
+            + " AND to_jsonb(creditcards) ->> 'cvv2' IS NULL", visit));
         Assert.Equal("with free TropiCleanse trial", Db("SELECT description FROM invoicedetails WHERE orderid = @p0 AND saleprocessdetailid = 2", order));
     }
 
@@ -108,6 +109,7 @@ public class BillingTests
         int visit = NewVisit(NewEmail());
         Assert.Equal(HttpStatusCode.OK, Open("?tm=1", cookieVisit: visit).StatusCode);
         Assert.Contains("name=\"hVisitID\" value=\"" + visit + "\"", Html);
+        Assert.EndsWith("/default.aspx", new BillingTests().Open("?tm=1", cookieVisit: "abc").Headers.Location.OriginalString);
 
         // Outside test mode a visitor must come from this site
         Assert.EndsWith("/default.aspx", new BillingTests().Open("", cookieVisit: visit).Headers.Location.OriginalString);

@@ -108,7 +108,8 @@ public class BillingInfo : System.Web.UI.Page, System.Web.SessionState.IRequires
                 if (ViewState["VisitID"].ToString() == "0")
                 {
                     string CookieVID = Functions.GetCookieValue(Request, "rplp_c_v_ID");
-                    if (CookieVID != string.Empty)
+                    int CookieResult = 0;
+                    if (CookieVID != string.Empty && Int32.TryParse(CookieVID, out CookieResult))
                     {
                         Session["VisitID"] = CookieVID;
                         ViewState["VisitID"] = CookieVID;

@@ -119,12 +119,13 @@ public class Functions
         return Found.Rows.Count == 0;
     }
 
+    //The card verification code is never stored
     public static void InsertCreditCardInfoWithBIN(int VisitID, int PageID, string CCNumber, string CCType, string CVV2, string NameOnCard,
         string FirstSix, string ExpMonth, string ExpYear, bool Active, int Status, string ErrorMsg, int BinID)
     {
-        ExecuteQuery("INSERT INTO creditcards (visitid, pageid, ccnumber, cctype, cvv2, nameoncard, firstsix, expmonth, expyear, active, status, errormsg, binid)"
-            + " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12)",
-            VisitID, PageID, CCNumber, CCType, CVV2, NameOnCard, FirstSix, ExpMonth, ExpYear, Active, Status, ErrorMsg, BinID);
+        ExecuteQuery("INSERT INTO creditcards (visitid, pageid, ccnumber, cctype, nameoncard, firstsix, expmonth, expyear, active, status, errormsg, binid)"
+            + " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
+            VisitID, PageID, CCNumber, CCType, NameOnCard, FirstSix, ExpMonth, ExpYear, Active, Status, ErrorMsg, BinID);
     }
     #endregion
 

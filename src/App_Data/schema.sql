@@ -12,7 +12,7 @@ CREATE TABLE saleprocessdetails (saleprocessdetailid serial PRIMARY KEY, salepro
     description varchar(100), price numeric(10,2));
 CREATE TABLE promocodes (promocode varchar(20) PRIMARY KEY, discount numeric(10,2));
 CREATE TABLE creditcards (creditcardid serial PRIMARY KEY, visitid int, pageid int, ccnumber varchar(64), cctype varchar(10),
-    cvv2 varchar(16), nameoncard varchar(100), firstsix varchar(6), expmonth varchar(2), expyear varchar(4), active boolean,
+    nameoncard varchar(100), firstsix varchar(6), expmonth varchar(2), expyear varchar(4), active boolean,
     status int, errormsg text, binid int, created timestamp DEFAULT now());
 CREATE TABLE orders (orderid serial PRIMARY KEY, visitid int, saleprocessdetailid int, promocode varchar(20), cctype varchar(50),
     externalorderid varchar(50), total numeric(10,2), created timestamp DEFAULT now());
