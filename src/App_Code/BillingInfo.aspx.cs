@@ -95,9 +95,7 @@ public class BillingInfo : System.Web.UI.Page, System.Web.SessionState.IRequires
                     Encryption64 Enc = new Encryption64();
                     DecryptedVisitID = Enc.Decrypt(HexValue, "YOUR_ENCRYPTION_KEY");
                     int result = 0;
-                    bool out_is_ok = false;
-                    out_is_ok = Int32.TryParse(DecryptedVisitID, out result);
-                    if (out_is_ok)
+                    if (Int32.TryParse(DecryptedVisitID, out result))
                     {
                         Session["VisitID"] = DecryptedVisitID;
                         ViewState["VisitID"] = DecryptedVisitID;
@@ -113,7 +111,7 @@ public class BillingInfo : System.Web.UI.Page, System.Web.SessionState.IRequires
                     {
                         Session["VisitID"] = CookieVID;
                         ViewState["VisitID"] = CookieVID;
-                        hVisitID.Value = CookieVID.ToString();
+                        hVisitID.Value = CookieVID;
                     }
                 }
 
@@ -127,8 +125,7 @@ public class BillingInfo : System.Web.UI.Page, System.Web.SessionState.IRequires
             Functions.TrackPageVisit(Convert.ToInt32(ViewState["VisitID"]), iPageID, Request.QueryString);
 
             //Get visitor information and place information in textboxes for convenience
-            DataTable Contact = new DataTable();
-            Contact = Functions.GetContactByVisit(Convert.ToInt32(ViewState["VisitID"]));
+            DataTable Contact = Functions.GetContactByVisit(Convert.ToInt32(ViewState["VisitID"]));
 			
             if (Contact.Rows.Count > 0)
             {
@@ -163,15 +160,12 @@ public class BillingInfo : System.Web.UI.Page, System.Web.SessionState.IRequires
 
     protected void btnSubmit_Click(object sender, EventArgs e)
     {
-        string ErrorMsg = "";
-
-        ErrorMsg = Functions.ValidateCCForm(errormsg, CCNumber, lbCardNumber, month, year, lbExpDate, CVV2, lbCVV2);
+        string ErrorMsg = Functions.ValidateCCForm(errormsg, CCNumber, lbCardNumber, month, year, lbExpDate, CVV2, lbCVV2);
 
         //***** Insert Credit Card data
         //Determine which credit card type was entered
         string NewPage = "upsale.aspx?fpid=" + iPageID.ToString() + "&vid=" + HttpUtility.UrlEncode(Request.QueryString["vid"]) + "&spid=" + saleprocessdetailid.Value;
-        DataTable Visit = new DataTable();
-        Visit = Functions.GetVisitInfo(Convert.ToInt32(ViewState["VisitID"]));
+        DataTable Visit = Functions.GetVisitInfo(Convert.ToInt32(ViewState["VisitID"]));
         if (Visit.Rows.Count == 0)
         {
             ErrorMsg = Functions.GetErrorMsg("ValidationSessionTimeOut");
@@ -221,8 +215,7 @@ public class BillingInfo : System.Web.UI.Page, System.Web.SessionState.IRequires
 
             if (ErrorMsg.Length == 0)
             {
-                DataTable dtSProcessDetail = new DataTable();
-                dtSProcessDetail = Functions.GetSalePriceWithSaleProcessDetail(int.Parse(saleprocessdetailid.Value), hPromoCode.Value);
+                DataTable dtSProcessDetail = Functions.GetSalePriceWithSaleProcessDetail(int.Parse(saleprocessdetailid.Value), hPromoCode.Value);
                 if (dtSProcessDetail.Rows.Count <= 0)
                 {
                     ErrorMsg = Functions.GetErrorMsg("ValidationGenaralError");
@@ -309,7 +302,7 @@ public class BillingInfo : System.Web.UI.Page, System.Web.SessionState.IRequires
                                             {
                                                 numOfTries = System.Convert.ToByte(this.ViewState["NumOfTries"]);
                                             }
-                                            numOfTries = System.Convert.ToByte(++numOfTries);
+                                            numOfTries++;
                                             this.ViewState["NumOfTries"] = numOfTries;
                                             if (numOfTries >= 3)
                                             {
@@ -358,14 +351,12 @@ public class BillingInfo : System.Web.UI.Page, System.Web.SessionState.IRequires
                     Functions.InsertCreditCardInfoWithBIN(Convert.ToInt32(this.ViewState["VisitID"]), iPageID, EncryptedCCNum, EGPCCType, EncryptedCVV2, NameOnCard.Text, firstSixdigists, month.SelectedValue, year.SelectedValue, true, 1, "", BinID);
 
 
-                    DataTable Order = new DataTable();
-                    Order = Functions.InsertOrderUsingSaleProcessDetailWithPromo(Convert.ToInt32(ViewState["VisitID"]), int.Parse(saleprocessdetailid.Value), hPromoCode.Value, CCType, orderIdValue);
+                    DataTable Order = Functions.InsertOrderUsingSaleProcessDetailWithPromo(Convert.ToInt32(ViewState["VisitID"]), int.Parse(saleprocessdetailid.Value), hPromoCode.Value, CCType, orderIdValue);
 
                     if (Order.Rows.Count > 0)
                     {
                         Encryption64 Enc = new Encryption64();
-                        string strOrderID = null;
-                        strOrderID = Order.Rows[0]["OrderID"].ToString();
+                        string strOrderID = Order.Rows[0]["OrderID"].ToString();
                         NewPage = NewPage + "&oid=" + HttpUtility.UrlEncode(Enc.Encrypt(strOrderID, "YOUR_ENCRYPTION_KEY"));
                     }
                     else
